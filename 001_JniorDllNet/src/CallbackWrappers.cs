@@ -74,6 +74,45 @@ namespace JniorDll.Net
       }
    }
    
+   public class RegistryCallbackWrapper
+   {
+      private Jnior m_jnior = null;
+      private jnior_dll_calls.RegistryCallback m_callback = null;
+      public jnior_dll_calls.__RegistryCallback m___callback = null;
+      
+      public RegistryCallbackWrapper(Jnior jnior, jnior_dll_calls.RegistryCallback callback)
+      {
+         m_jnior = jnior;
+         m_callback = callback;
+         m___callback = new jnior_dll_calls.__RegistryCallback(__onCallback);
+      }
+      
+      public void __onCallback(System.IntPtr ptr)
+      {
+         if(m_callback != null)
+         {
+            jnior_dll_calls.REGISTRY_CALLBACK_ARGS r_args = new jnior_dll_calls.REGISTRY_CALLBACK_ARGS();
+            r_args = (jnior_dll_calls.REGISTRY_CALLBACK_ARGS)Marshal.PtrToStructure(ptr, typeof(jnior_dll_calls.REGISTRY_CALLBACK_ARGS));
+            
+            RegistryKey [] keys = new RegistryKey[r_args.count];
+            for(int index = 0; index < keys.Length; index++)
+            {
+               IntPtr keyPtr = Marshal.ReadIntPtr(r_args.keyPtrs, index * IntPtr.Size);
+               System.Text.StringBuilder name = new System.Text.StringBuilder(255);
+               System.Text.StringBuilder value = new System.Text.StringBuilder(255);
+               jnior_dll_calls.GetRegistryKey(r_args.handle, keyPtr, name);
+               jnior_dll_calls.GetRegistryKeyValue(r_args.handle, keyPtr, value);
+               keys[index] = new RegistryKey(name.ToString(), value.ToString());
+               keys[index].ID = jnior_dll_calls.GetRegistryKeyId(r_args.handle, keyPtr);
+               keys[index].DllSafePointer = keyPtr;
+            }
+            
+            RegistryArgs ra = new RegistryArgs(r_args.handle, r_args.count, keys);
+            m_callback(m_jnior, ra);
+         }
+      }
+   }
+   
    public class RegistryListingCallbackWrapper
    {
       private Jnior m_jnior = null;
