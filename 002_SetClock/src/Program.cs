@@ -4,7 +4,7 @@ using JniorDll.Net;
 namespace SetClock
 {
     /// <summary>
-    /// Runs one fixed sequence against one host with no arguments.
+    /// Runs one fixed sequence against one host: the first argument, else the coded address.
     /// </summary>
     class Program
     {
@@ -19,7 +19,7 @@ namespace SetClock
             Jnior J = new Jnior();
 
             // Connect to example Jnior on standard port (9200) with default QOS (0) using low priority connection (0)
-            ConnectionProperties CP = new ConnectionProperties("10.0.0.63", 9200, 0, 0);
+            ConnectionProperties CP = new ConnectionProperties(args.Length > 0 ? args[0] : "10.0.0.63", 9200, 0, 0);
 
             // Assigned only inside the logged-in branch.
             DateTime JniorTime;

@@ -14,7 +14,7 @@ namespace IOControl.CSharp
 
 			Console.WriteLine("\r\n\r\nConnecting...");
 
-			ConnectionProperties conProps = new ConnectionProperties("10.0.0.198", 9200, 2, 0);
+			ConnectionProperties conProps = new ConnectionProperties(args.Length > 0 ? args[0] : "10.0.0.198", 9200, 2, 0);
 
 			bool bRet = m_jnior.Connect(conProps);
 
@@ -101,7 +101,7 @@ namespace IOControl.CSharp
 			PrintOutputs(nOutputs);
 
 			Console.WriteLine("Toggle Output 1");
-			m_jnior.ToggleOutput(5);
+			m_jnior.ToggleOutput(1);
 
 			System.Threading.Thread.Sleep(1000);
 			nOutputs = m_jnior.GetOutputs();

@@ -1,0 +1,96 @@
+// A plain stand-in for the networked relay/IO controller (the device) that the native library
+// talks to, which isn't here. It listens on 127.0.0.1 (port 9200, or the first argument) and
+// answers plain text lines, one reply line for each request line:
+//   LOGIN user password  -> OK 128 (the admin level) for jnior / jnior, else ERR
+//   CLOCK                -> OK ms since 1970 UTC     SETCLOCK ms -> OK
+//   OUTPUTS              -> OK mask                  SET mask states, TOGGLE mask -> OK mask
+// It holds eight outputs, all off at start, and a clock that runs as this machine's time plus an
+// offset that a set moves. Tests start it in-process on a free port with Start(0).
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+
+namespace DeviceStub
+{
+   public class Device
+   {
+      private readonly object m_lock = new object();
+      private TcpListener m_listener;
+      private int m_outputs = 0;
+      private long m_clockOffset = 0;
+
+      public static void Main(string[] args)
+      {
+         int port = new Device().Start(args.Length > 0 ? int.Parse(args[0]) : 9200);
+         Console.WriteLine("Device stand-in listening on 127.0.0.1:" + port);
+         Thread.Sleep(Timeout.Infinite);
+      }
+
+      /// <summary>
+      /// Starts listening and serving connections in the background; returns the port.
+      /// </summary>
+      public int Start(int port)
+      {
+         m_listener = new TcpListener(IPAddress.Loopback, port);
+         m_listener.Start();
+         new Thread(Accept) { IsBackground = true }.Start();
+         return ((IPEndPoint)m_listener.LocalEndpoint).Port;
+      }
+
+      private void Accept()
+      {
+         while (true)
+         {
+            TcpClient client = m_listener.AcceptTcpClient();
+            new Thread(() => Serve(client)) { IsBackground = true }.Start();
+         }
+      }
+
+      private void Serve(TcpClient client)
+      {
+         using (client)
+         {
+            StreamReader reader = new StreamReader(client.GetStream());
+            StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
+            string line;
+            while ((line = reader.ReadLine()) != null)
+            {
+               string reply = Answer(line.Split(' ', 3), writer);
+               lock (writer)
+                  writer.WriteLine(reply);
+            }
+         }
+      }
+
+      private string Answer(string[] words, StreamWriter writer)
+      {
+         long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+         lock (m_lock)
+         {
+            switch (words[0])
+            {
+               case "LOGIN":
+                  return words.Length == 3 && words[1] == "jnior" && words[2] == "jnior" ? "OK 128" : "ERR";
+               case "CLOCK":
+                  return "OK " + (now + m_clockOffset);
+               case "SETCLOCK":
+                  m_clockOffset = long.Parse(words[1]) - now;
+                  return "OK";
+               case "OUTPUTS":
+                  return "OK " + m_outputs;
+               case "SET":
+                  int mask = int.Parse(words[1]);
+                  m_outputs = (m_outputs & ~mask | int.Parse(words[2]) & mask) & 0xFF;
+                  return "OK " + m_outputs;
+               case "TOGGLE":
+                  m_outputs = (m_outputs ^ int.Parse(words[1])) & 0xFF;
+                  return "OK " + m_outputs;
+               default:
+                  return "ERR";
+            }
+         }
+      }
+   }
+}
