@@ -138,9 +138,8 @@ namespace JniorDll.Net
             string [] keyNames = new string[l_args.count];
             for(int index = 0; index < keyNames.Length; index++)
             {
-               // Reads each element of the native pointer array as 4 bytes, so this indexing
-               // assumes 32-bit pointers; a 64-bit process would read the wrong addresses.
-               IntPtr keyPtr = new System.IntPtr(Marshal.ReadInt32(l_args.keyNamePtrs, index * 4));
+               // Each element of the native pointer array is pointer-sized.
+               IntPtr keyPtr = Marshal.ReadIntPtr(l_args.keyNamePtrs, index * IntPtr.Size);
                keyNames[index] = Marshal.PtrToStringAnsi(keyPtr);
             }
             

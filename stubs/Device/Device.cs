@@ -4,9 +4,14 @@
 //   LOGIN user password  -> OK 128 (the admin level) for jnior / jnior, else ERR
 //   CLOCK                -> OK ms since 1970 UTC     SETCLOCK ms -> OK
 //   OUTPUTS              -> OK mask                  SET mask states, TOGGLE mask -> OK mask
-// It holds eight outputs, all off at start, and a clock that runs as this machine's time plus an
-// offset that a set moves. Tests start it in-process on a free port with Start(0).
+//   READ key, SUB key    -> OK value, or NONE where the registry has no such key
+//   WRITE key value      -> OK                       LIST path -> OK name name ...
+// It holds eight outputs, all off at start, a clock that runs as this machine's time plus an
+// offset that a set moves, and a registry of keys named like Path/Name, empty at start and shared
+// by all connections. SUB subscribes the connection to the key: each later write of it is sent
+// to the connection on its own as "!KEY key value". Tests start it in-process on a free port with Start(0).
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -20,6 +25,8 @@ namespace DeviceStub
       private TcpListener m_listener;
       private int m_outputs = 0;
       private long m_clockOffset = 0;
+      private readonly Dictionary<string, string> m_registry = new Dictionary<string, string>();
+      private readonly Dictionary<string, List<StreamWriter>> m_subscribers = new Dictionary<string, List<StreamWriter>>();
 
       public static void Main(string[] args)
       {
@@ -55,12 +62,22 @@ namespace DeviceStub
             StreamReader reader = new StreamReader(client.GetStream());
             StreamWriter writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
             string line;
-            while ((line = reader.ReadLine()) != null)
+            try
             {
-               string reply = Answer(line.Split(' ', 3), writer);
-               lock (writer)
-                  writer.WriteLine(reply);
+               while ((line = reader.ReadLine()) != null)
+               {
+                  string reply = Answer(line.Split(' ', 3), writer);
+                  lock (writer)
+                     writer.WriteLine(reply);
+               }
             }
+            catch (IOException)
+            {
+               // The connection was cut.
+            }
+            lock (m_lock)
+               foreach (List<StreamWriter> subscribers in m_subscribers.Values)
+                  subscribers.Remove(writer);
          }
       }
 
@@ -87,6 +104,27 @@ namespace DeviceStub
                case "TOGGLE":
                   m_outputs = (m_outputs ^ int.Parse(words[1])) & 0xFF;
                   return "OK " + m_outputs;
+               case "SUB":
+                  if (!m_subscribers.ContainsKey(words[1]))
+                     m_subscribers[words[1]] = new List<StreamWriter>();
+                  if (!m_subscribers[words[1]].Contains(writer))
+                     m_subscribers[words[1]].Add(writer);
+                  goto case "READ";
+               case "READ":
+                  return m_registry.TryGetValue(words[1], out string value) ? "OK " + value : "NONE";
+               case "WRITE":
+                  m_registry[words[1]] = words.Length > 2 ? words[2] : "";
+                  if (m_subscribers.ContainsKey(words[1]))
+                     foreach (StreamWriter subscriber in m_subscribers[words[1]])
+                        lock (subscriber)
+                           subscriber.WriteLine("!KEY " + words[1] + " " + m_registry[words[1]]);
+                  return "OK";
+               case "LIST":
+                  SortedSet<string> names = new SortedSet<string>();
+                  foreach (string key in m_registry.Keys)
+                     if (key.StartsWith(words[1] + "/"))
+                        names.Add(key.Substring(words[1].Length + 1).Split('/')[0]);
+                  return ("OK " + string.Join(" ", names)).TrimEnd();
                default:
                   return "ERR";
             }

@@ -41,12 +41,41 @@ typedef struct {
    char *password;
    int encode; /* a C# bool marshals as a 4-byte BOOL */
 } LOGIN_PROPS;
+
+typedef struct {
+   int handle;
+   short count;
+   void **keyPtrs;
+} REGISTRY_CALLBACK_ARGS;
+
+typedef struct {
+   int handle;
+   short count;
+   const char *path;
+   char **keyNamePtrs;
+} REGISTRY_LISTING_CALLBACK_ARGS;
 #pragma pack(pop)
 
 typedef void (*Callback)(void *args);
 
 #define REPLY_TIMEOUT_SECONDS 5
 #define MAX_SESSIONS 4096
+#define MAX_CALLBACKS 16
+#define VALUE_CAPACITY 256 /* the StringBuilder(255) buffers that receive names and values */
+
+typedef struct {
+   Callback functions[MAX_CALLBACKS];
+   int count;
+} Callbacks;
+
+/* A key handle: the session's local record of one registry key. */
+typedef struct Key {
+   char *name;
+   int id;
+   char *value;
+   Callbacks callbacks; /* called with each change of the key that the device reports */
+   struct Key *next;
+} Key;
 
 typedef struct {
    int handle;
@@ -57,6 +86,10 @@ typedef struct {
    pthread_mutex_t lock;    /* guards the fields above and the answer */
    pthread_cond_t answered;
    char *answer;
+   Key *keys;
+   int keyCount;
+   Callbacks registryCallbacks;
+   Callbacks listingCallbacks;
 } Session;
 
 static Session *sessions[MAX_SESSIONS];
@@ -90,6 +123,61 @@ int CreateJniorSession(void)
    return handle;
 }
 
+static Key *findKey(Session *s, const char *name)
+{
+   Key *key = s->keys;
+   while (key != NULL && strcmp(key->name, name) != 0)
+      key = key->next;
+   return key;
+}
+
+static void setValue(Session *s, Key *key, const char *value)
+{
+   pthread_mutex_lock(&s->lock);
+   free(key->value);
+   key->value = strdup(value != NULL ? value : "");
+   pthread_mutex_unlock(&s->lock);
+}
+
+static int addCallback(Session *s, Callbacks *list, Callback callback)
+{
+   pthread_mutex_lock(&s->lock);
+   int added = list->count < MAX_CALLBACKS;
+   if (added)
+      list->functions[list->count++] = callback;
+   pthread_mutex_unlock(&s->lock);
+   return added;
+}
+
+/* Calls every callback of a list, outside the session's lock. */
+static void fire(Session *s, Callbacks *list, void *args)
+{
+   pthread_mutex_lock(&s->lock);
+   Callbacks copy = *list;
+   pthread_mutex_unlock(&s->lock);
+   for (int i = 0; i < copy.count; i++)
+      copy.functions[i](args);
+}
+
+/* A line that the device sent on its own: "KEY name value", a change of a subscribed key. It is
+ * handled on the reader thread, so a callback that it fires must not wait on this session. */
+static void report(Session *s, char *line)
+{
+   if (strncmp(line, "KEY ", 4) != 0)
+      return;
+   char *name = line + 4, *value = strchr(name, ' ');
+   if (value != NULL)
+      *value++ = '\0';
+   pthread_mutex_lock(&s->lock);
+   Key *key = findKey(s, name);
+   pthread_mutex_unlock(&s->lock);
+   if (key == NULL)
+      return;
+   setValue(s, key, value);
+   REGISTRY_CALLBACK_ARGS args = { s->handle, 1, (void **)&key };
+   fire(s, &key->callbacks, &args);
+}
+
 static void *readLoop(void *arg)
 {
    Session *s = arg;
@@ -100,6 +188,10 @@ static void *readLoop(void *arg)
    while ((length = getline(&line, &capacity, in)) > 0) {
       if (line[length - 1] == '\n')
          line[--length] = '\0';
+      if (line[0] == '!') {
+         report(s, line + 1);
+         continue;
+      }
       pthread_mutex_lock(&s->lock);
       free(s->answer);
       s->answer = strdup(line);
@@ -299,4 +391,161 @@ int GetOutputs(int handle)
 int RemoveStatusCallback(int handle, Callback callback)
 {
    return 0;
+}
+
+Key *GetRegistryKeyHandle(int handle, const char *name)
+{
+   Session *s = session(handle);
+   if (s == NULL || name == NULL)
+      return NULL;
+   pthread_mutex_lock(&s->lock);
+   Key *key = findKey(s, name);
+   if (key == NULL) {
+      key = calloc(1, sizeof(Key));
+      key->name = strdup(name);
+      key->id = ++s->keyCount;
+      key->next = s->keys;
+      s->keys = key;
+   }
+   pthread_mutex_unlock(&s->lock);
+   return key;
+}
+
+int GetRegistryKeyId(int handle, Key *key)
+{
+   return session(handle) != NULL && key != NULL ? key->id : 0;
+}
+
+int GetRegistryKey(int handle, Key *key, char *name)
+{
+   if (session(handle) == NULL || key == NULL)
+      return 0;
+   snprintf(name, VALUE_CAPACITY, "%s", key->name);
+   return 1;
+}
+
+int GetRegistryKeyValue(int handle, Key *key, char *value)
+{
+   Session *s = session(handle);
+   if (s == NULL || key == NULL)
+      return 0;
+   pthread_mutex_lock(&s->lock);
+   snprintf(value, VALUE_CAPACITY, "%s", key->value != NULL ? key->value : "");
+   pthread_mutex_unlock(&s->lock);
+   return 1;
+}
+
+/* Sets the local value only; a write sends it to the device. */
+int SetRegistryKeyValue(int handle, Key *key, const char *value)
+{
+   Session *s = session(handle);
+   if (s == NULL || key == NULL)
+      return 0;
+   setValue(s, key, value);
+   return 1;
+}
+
+/* Fetches each key's value from the device (defaultValue where it has none), then calls every
+ * registry callback with the keys read. SUB also asks the device to report later changes. */
+static int readKeys(int handle, Key **keys, short size, const char *defaultValue, const char *command)
+{
+   Session *s = session(handle);
+   if (s == NULL)
+      return 0;
+   for (int i = 0; i < size; i++) {
+      char *answer = request(s, "%s %s", command, keys[i]->name);
+      if (answer == NULL)
+         return 0;
+      const char *value = ok(answer);
+      setValue(s, keys[i], value != NULL ? value : defaultValue);
+      free(answer);
+   }
+   REGISTRY_CALLBACK_ARGS args = { handle, size, (void **)keys };
+   fire(s, &s->registryCallbacks, &args);
+   return 1;
+}
+
+/* The ...Async calls do their work before they return, and report through the same callbacks. */
+int ReadRegistryKeys(int handle, Key **keys, short size, const char *defaultValue)
+{
+   return readKeys(handle, keys, size, defaultValue, "READ");
+}
+
+int ReadRegistryKeysAsync(int handle, Key **keys, short size, const char *defaultValue)
+{
+   return ReadRegistryKeys(handle, keys, size, defaultValue);
+}
+
+int SubscribeRegistryKeys(int handle, Key **keys, short size, const char *defaultValue)
+{
+   return readKeys(handle, keys, size, defaultValue, "SUB");
+}
+
+int SubscribeRegistryKeysAsync(int handle, Key **keys, short size, const char *defaultValue)
+{
+   return SubscribeRegistryKeys(handle, keys, size, defaultValue);
+}
+
+/* Sends the local values to the device; TRUE when at least one key was written. */
+int WriteRegistryKeys(int handle, Key **keys, short size)
+{
+   Session *s = session(handle);
+   int written = 0;
+   for (int i = 0; s != NULL && i < size; i++) {
+      pthread_mutex_lock(&s->lock);
+      char *value = strdup(keys[i]->value != NULL ? keys[i]->value : "");
+      pthread_mutex_unlock(&s->lock);
+      written |= succeeded(request(s, "WRITE %s %s", keys[i]->name, value));
+      free(value);
+   }
+   return written;
+}
+
+int WriteRegistryKeysAsync(int handle, Key **keys, short size)
+{
+   return WriteRegistryKeys(handle, keys, size);
+}
+
+/* Asks the device for the names of the keys directly under path, then calls every listing
+ * callback with them. */
+int ListRegistryAsync(int handle, const char *path)
+{
+   Session *s = session(handle);
+   char *answer = request(s, "LIST %s", path);
+   char *names = (char *)ok(answer), *save;
+   if (names == NULL) {
+      free(answer);
+      return 0;
+   }
+   char **keyNames = malloc((strlen(names) / 2 + 1) * sizeof(char *));
+   short count = 0;
+   for (char *name = strtok_r(names, " ", &save); name != NULL; name = strtok_r(NULL, " ", &save))
+      keyNames[count++] = name;
+   REGISTRY_LISTING_CALLBACK_ARGS args = { handle, count, path, keyNames };
+   fire(s, &s->listingCallbacks, &args);
+   free(keyNames);
+   free(answer);
+   return 1;
+}
+
+int AddRegistryCallback(int handle, Callback callback)
+{
+   Session *s = session(handle);
+   return s != NULL && addCallback(s, &s->registryCallbacks, callback);
+}
+
+int AddRegistryListingCallback(int handle, Callback callback)
+{
+   Session *s = session(handle);
+   return s != NULL && addCallback(s, &s->listingCallbacks, callback);
+}
+
+/* The callback is called with each change of these keys that the device reports. */
+int AddRegistryKeyCallback(int handle, Key **keys, int size, Callback callback)
+{
+   Session *s = session(handle);
+   int added = s != NULL;
+   for (int i = 0; added && i < size; i++)
+      added = addCallback(s, &keys[i]->callbacks, callback);
+   return added;
 }
