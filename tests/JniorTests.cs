@@ -25,6 +25,18 @@ public static class Session
       Assert.True(jnior.IsLoggedIn());
       return jnior;
    }
+
+   /// <summary>
+   /// A loopback port where nothing listens.
+   /// </summary>
+   public static int ClosedPort()
+   {
+      TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+      listener.Start();
+      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+      listener.Stop();
+      return port;
+   }
 }
 
 public class JniorTests
@@ -62,13 +74,9 @@ public class JniorTests
    [Fact]
    public void ConnectWhereNothingListensFailsAndCallsReportFailure()
    {
-      TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-      listener.Start();
-      int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-      listener.Stop();
       Jnior jnior = new Jnior();
 
-      Assert.False(jnior.Connect(new ConnectionProperties("127.0.0.1", port, 1, 0)));
+      Assert.False(jnior.Connect(new ConnectionProperties("127.0.0.1", Session.ClosedPort(), 1, 0)));
       Assert.False(jnior.IsConnected());
       Assert.Equal(jnior_dll_calls.STATUS_FAILED, jnior.CloseOutput(1));
    }

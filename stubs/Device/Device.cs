@@ -6,6 +6,7 @@
 //   OUTPUTS              -> OK mask                  SET mask states, TOGGLE mask -> OK mask
 //   READ key, SUB key    -> OK value, or NONE where the registry has no such key
 //   WRITE key value      -> OK                       LIST path -> OK name name ...
+//   CUSTOM name type hex -> OK 0 hex (the custom application handler answers with the payload)
 // It holds eight outputs, all off at start, a clock that runs as this machine's time plus an
 // offset that a set moves, and a registry of keys named like Path/Name, empty at start and shared
 // by all connections. SUB subscribes the connection to the key: each later write of it is sent
@@ -125,6 +126,9 @@ namespace DeviceStub
                      if (key.StartsWith(words[1] + "/"))
                         names.Add(key.Substring(words[1].Length + 1).Split('/')[0]);
                   return ("OK " + string.Join(" ", names)).TrimEnd();
+               case "CUSTOM":
+                  string[] command = words[2].Split(' ');
+                  return "OK 0 " + (command.Length > 1 ? command[1] : "");
                default:
                   return "ERR";
             }

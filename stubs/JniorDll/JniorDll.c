@@ -10,6 +10,8 @@
  * reader thread per session takes every line that the device sends, so that a session also
  * receives the lines that the device sends on its own (those start with '!').
  * Login sends the username and password as they are; LOGIN_PROPS.encode is not used.
+ * A communications callback gets each line with its newline, direction 1 when the session sent
+ * it and -1 when it received it. Callbacks must not make requests of the session that calls them.
  */
 #define _GNU_SOURCE
 #include <errno.h>
@@ -44,6 +46,26 @@ typedef struct {
 
 typedef struct {
    int handle;
+   int status;
+   const char *message;
+} STATUS_CALLBACK_ARGS;
+
+typedef struct {
+   int handle;
+   unsigned char returnStatus;
+   short count;
+   void *bytePtr;
+} CUSTOM_COMMAND_CALLBACK_ARGS;
+
+typedef struct {
+   int handle;
+   signed char direction;
+   short count;
+   void *bytePtr;
+} COMMUNICATION_CALLBACK_ARGS;
+
+typedef struct {
+   int handle;
    short count;
    void **keyPtrs;
 } REGISTRY_CALLBACK_ARGS;
@@ -57,6 +79,17 @@ typedef struct {
 #pragma pack(pop)
 
 typedef void (*Callback)(void *args);
+
+/* Status codes, as jnior_dll_calls declares them. */
+#define STATUS_DISCONNECTED 3
+#define STATUS_CONNECTED 6
+#define STATUS_CONNECTION_FAILED 7
+#define STATUS_LOGGED_IN_GUEST 103
+#define STATUS_LOGGED_IN_USER 104
+#define STATUS_LOGGED_IN_ADMIN 105
+#define STATUS_LOGIN_FAILED 106
+#define LOGIN_ADMIN 128
+#define LOGIN_USER 64
 
 #define REPLY_TIMEOUT_SECONDS 5
 #define MAX_SESSIONS 4096
@@ -90,6 +123,9 @@ typedef struct {
    int keyCount;
    Callbacks registryCallbacks;
    Callbacks listingCallbacks;
+   Callbacks statusCallbacks;
+   Callbacks communicationCallbacks;
+   Callbacks customCommandCallbacks;
 } Session;
 
 static Session *sessions[MAX_SESSIONS];
@@ -159,6 +195,18 @@ static void fire(Session *s, Callbacks *list, void *args)
       copy.functions[i](args);
 }
 
+static void status(Session *s, int code, const char *message)
+{
+   STATUS_CALLBACK_ARGS args = { s->handle, code, message };
+   fire(s, &s->statusCallbacks, &args);
+}
+
+static void communicate(Session *s, signed char direction, char *bytes, int count)
+{
+   COMMUNICATION_CALLBACK_ARGS args = { s->handle, direction, count, bytes };
+   fire(s, &s->communicationCallbacks, &args);
+}
+
 /* A line that the device sent on its own: "KEY name value", a change of a subscribed key. It is
  * handled on the reader thread, so a callback that it fires must not wait on this session. */
 static void report(Session *s, char *line)
@@ -186,6 +234,7 @@ static void *readLoop(void *arg)
    size_t capacity = 0;
    ssize_t length;
    while ((length = getline(&line, &capacity, in)) > 0) {
+      communicate(s, -1, line, length);
       if (line[length - 1] == '\n')
          line[--length] = '\0';
       if (line[0] == '!') {
@@ -203,6 +252,7 @@ static void *readLoop(void *arg)
    s->loggedIn = 0;
    pthread_cond_broadcast(&s->answered);
    pthread_mutex_unlock(&s->lock);
+   status(s, STATUS_DISCONNECTED, "Disconnected");
    free(line);
    fclose(in);
    return NULL;
@@ -224,6 +274,8 @@ static char *request(Session *s, const char *format, ...)
    line[length] = '\n';
 
    pthread_mutex_lock(&s->request);
+   if (s->connected)
+      communicate(s, 1, line, length + 1);
    pthread_mutex_lock(&s->lock);
    char *answer = NULL;
    free(s->answer);
@@ -305,8 +357,10 @@ int Connect(int handle, CONNECTION_PROPS *props)
       usleep(props->retryInterval * 1000);
       fd = dial(props->host, props->port);
    }
-   if (fd < 0)
+   if (fd < 0) {
+      status(s, STATUS_CONNECTION_FAILED, "Connection failed");
       return 0;
+   }
    pthread_mutex_lock(&s->lock);
    s->fd = fd;
    s->connected = 1;
@@ -315,6 +369,7 @@ int Connect(int handle, CONNECTION_PROPS *props)
    pthread_t reader;
    pthread_create(&reader, NULL, readLoop, s);
    pthread_detach(reader);
+   status(s, STATUS_CONNECTED, "Connected");
    return 1;
 }
 
@@ -329,8 +384,15 @@ int Login(int handle, LOGIN_PROPS *props)
    Session *s = session(handle);
    if (s == NULL || props == NULL)
       return 0;
-   s->loggedIn = succeeded(request(s, "LOGIN %s %s", props->username ? props->username : "",
-      props->password ? props->password : ""));
+   int level = (int)number(request(s, "LOGIN %s %s", props->username ? props->username : "",
+      props->password ? props->password : ""), -1);
+   s->loggedIn = level >= 0;
+   if (level >= LOGIN_ADMIN)
+      status(s, STATUS_LOGGED_IN_ADMIN, "Logged in as administrator");
+   else if (level >= LOGIN_USER)
+      status(s, STATUS_LOGGED_IN_USER, "Logged in as user");
+   else
+      status(s, s->loggedIn ? STATUS_LOGGED_IN_GUEST : STATUS_LOGIN_FAILED, s->loggedIn ? "Logged in as guest" : "Login failed");
    return s->loggedIn;
 }
 
@@ -387,10 +449,33 @@ int GetOutputs(int handle)
    return (int)number(request(session(handle), "OUTPUTS"), -1);
 }
 
-/* No status callback can be added yet, so there is none to remove. */
+int AddStatusCallback(int handle, Callback callback)
+{
+   Session *s = session(handle);
+   return s != NULL && addCallback(s, &s->statusCallbacks, callback);
+}
+
 int RemoveStatusCallback(int handle, Callback callback)
 {
-   return 0;
+   Session *s = session(handle);
+   if (s == NULL)
+      return 0;
+   pthread_mutex_lock(&s->lock);
+   Callbacks *list = &s->statusCallbacks;
+   int kept = 0;
+   for (int i = 0; i < list->count; i++)
+      if (list->functions[i] != callback)
+         list->functions[kept++] = list->functions[i];
+   int removed = kept < list->count;
+   list->count = kept;
+   pthread_mutex_unlock(&s->lock);
+   return removed;
+}
+
+int AddCommunicationsCallback(int handle, Callback callback)
+{
+   Session *s = session(handle);
+   return s != NULL && addCallback(s, &s->communicationCallbacks, callback);
 }
 
 Key *GetRegistryKeyHandle(int handle, const char *name)
@@ -548,4 +633,38 @@ int AddRegistryKeyCallback(int handle, Key **keys, int size, Callback callback)
    for (int i = 0; added && i < size; i++)
       added = addCallback(s, &keys[i]->callbacks, callback);
    return added;
+}
+
+int AddCustomCommandCallback(int handle, Callback callback)
+{
+   Session *s = session(handle);
+   return s != NULL && addCallback(s, &s->customCommandCallbacks, callback);
+}
+
+/* Sends the command to the device's custom application handler, its payload in hex, and hands
+ * the handler's answer (return status and bytes) to every custom command callback. Returns 0 on
+ * success, non-zero on failure. */
+int CustomCommand(int handle, const char *commandName, unsigned char commandType, short payloadSize, unsigned char *payload)
+{
+   Session *s = session(handle);
+   char *hex = calloc(2 * payloadSize + 1, 1);
+   for (int i = 0; i < payloadSize; i++)
+      sprintf(hex + 2 * i, "%02x", payload[i]);
+   char *answer = request(s, "CUSTOM %s %u %s", commandName, commandType, hex);
+   const char *reply = ok(answer);
+   free(hex);
+   if (reply == NULL) {
+      free(answer);
+      return 1;
+   }
+   char *bytes;
+   unsigned returnStatus = strtoul(reply, &bytes, 10);
+   bytes += strspn(bytes, " ");
+   short count = strlen(bytes) / 2;
+   for (int i = 0; i < count; i++)
+      sscanf(bytes + 2 * i, "%2hhx", (unsigned char *)bytes + i);
+   CUSTOM_COMMAND_CALLBACK_ARGS args = { handle, returnStatus, count, bytes };
+   fire(s, &s->customCommandCallbacks, &args);
+   free(answer);
+   return 0;
 }
