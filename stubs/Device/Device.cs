@@ -10,7 +10,8 @@
 // It holds eight outputs, all off at start, a clock that runs as this machine's time plus an
 // offset that a set moves, and a registry of keys named like Path/Name, empty at start and shared
 // by all connections. SUB subscribes the connection to the key: each later write of it is sent
-// to the connection on its own as "!KEY key value". Tests start it in-process on a free port with Start(0).
+// to the connection on its own as "!KEY key value". Tests start it in-process on a free port
+// with Start(0).
 using System;
 using System.Collections.Generic;
 using System.IO;
