@@ -13,10 +13,11 @@ public class CallbackTests
    {
       int port = new Device().Start(0);
       List<int> statuses = new List<int>();
+      List<StatusArgs> reports = new List<StatusArgs>();
       Jnior jnior = new Jnior();
       Jnior refused = new Jnior();
       Jnior unreachable = new Jnior();
-      StatusCallbackWrapper wrapper = new StatusCallbackWrapper(jnior, (j, args) => { lock (statuses) statuses.Add(args.Status); });
+      StatusCallbackWrapper wrapper = new StatusCallbackWrapper(jnior, (j, args) => { lock (statuses) { statuses.Add(args.Status); reports.Add(args); } });
       foreach (Jnior session in new[] { jnior, refused, unreachable })
          jnior_dll_calls.AddStatusCallback(session.GetHandle(), wrapper.m___statusCallback);
 
@@ -30,6 +31,8 @@ public class CallbackTests
          jnior_dll_calls.STATUS_CONNECTED, jnior_dll_calls.STATUS_LOGGED_IN_ADMIN,
          jnior_dll_calls.STATUS_CONNECTED, jnior_dll_calls.STATUS_LOGIN_FAILED,
          jnior_dll_calls.STATUS_CONNECTION_FAILED }, statuses);
+      Assert.All(reports, report => Assert.Equal(report.Message,
+         Marshal.PtrToStringAnsi(jnior_dll_calls.GetStatusDescription(report.Status))));
 
       jnior_dll_calls.RemoveStatusCallback(jnior.GetHandle(), wrapper.m___statusCallback);
       jnior.Login(new LoginProperties("jnior", "jnior"));

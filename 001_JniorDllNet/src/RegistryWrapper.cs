@@ -158,7 +158,9 @@ namespace JniorDll.Net
 
         public override bool Equals(Object obj)
         {
-            RegistryKey key = (RegistryKey)obj;
+            RegistryKey key = obj as RegistryKey;
+            if (key == null)
+                return false;
             System.Console.WriteLine(key.ToString() + " =? " + this.ToString());
             // Only ID is compared, so two keys with different names but the same ID are equal.
             return key.ID == this.ID;

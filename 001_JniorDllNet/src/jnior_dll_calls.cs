@@ -202,9 +202,9 @@ namespace JniorDll.Net
       // Required parameters :
       // status   = Status code to retrieve the descriptor for.
       //
-      // Returns a StringBuilder item that contains the status descriptor.
+      // Returns a pointer to the status descriptor text; read it with Marshal.PtrToStringAnsi.
       //
-      public extern static StringBuilder GetStatusDescription(Int32 status);
+      public extern static IntPtr GetStatusDescription(Int32 status);
 
       [DllImport("JniorDll.dll")]
       // Called to start the global data server. When called all future JNIOR 

@@ -195,9 +195,24 @@ static void fire(Session *s, Callbacks *list, void *args)
       copy.functions[i](args);
 }
 
-static void status(Session *s, int code, const char *message)
+/* The text for a status code; the status callbacks carry the same text. */
+const char *GetStatusDescription(int code)
 {
-   STATUS_CALLBACK_ARGS args = { s->handle, code, message };
+   switch (code) {
+   case STATUS_DISCONNECTED: return "Disconnected";
+   case STATUS_CONNECTED: return "Connected";
+   case STATUS_CONNECTION_FAILED: return "Connection failed";
+   case STATUS_LOGGED_IN_GUEST: return "Logged in as guest";
+   case STATUS_LOGGED_IN_USER: return "Logged in as user";
+   case STATUS_LOGGED_IN_ADMIN: return "Logged in as administrator";
+   case STATUS_LOGIN_FAILED: return "Login failed";
+   default: return "Unknown status";
+   }
+}
+
+static void status(Session *s, int code)
+{
+   STATUS_CALLBACK_ARGS args = { s->handle, code, GetStatusDescription(code) };
    fire(s, &s->statusCallbacks, &args);
 }
 
@@ -252,7 +267,7 @@ static void *readLoop(void *arg)
    s->loggedIn = 0;
    pthread_cond_broadcast(&s->answered);
    pthread_mutex_unlock(&s->lock);
-   status(s, STATUS_DISCONNECTED, "Disconnected");
+   status(s, STATUS_DISCONNECTED);
    free(line);
    fclose(in);
    return NULL;
@@ -358,7 +373,7 @@ int Connect(int handle, CONNECTION_PROPS *props)
       fd = dial(props->host, props->port);
    }
    if (fd < 0) {
-      status(s, STATUS_CONNECTION_FAILED, "Connection failed");
+      status(s, STATUS_CONNECTION_FAILED);
       return 0;
    }
    pthread_mutex_lock(&s->lock);
@@ -369,7 +384,7 @@ int Connect(int handle, CONNECTION_PROPS *props)
    pthread_t reader;
    pthread_create(&reader, NULL, readLoop, s);
    pthread_detach(reader);
-   status(s, STATUS_CONNECTED, "Connected");
+   status(s, STATUS_CONNECTED);
    return 1;
 }
 
@@ -388,11 +403,11 @@ int Login(int handle, LOGIN_PROPS *props)
       props->password ? props->password : ""), -1);
    s->loggedIn = level >= 0;
    if (level >= LOGIN_ADMIN)
-      status(s, STATUS_LOGGED_IN_ADMIN, "Logged in as administrator");
+      status(s, STATUS_LOGGED_IN_ADMIN);
    else if (level >= LOGIN_USER)
-      status(s, STATUS_LOGGED_IN_USER, "Logged in as user");
+      status(s, STATUS_LOGGED_IN_USER);
    else
-      status(s, s->loggedIn ? STATUS_LOGGED_IN_GUEST : STATUS_LOGIN_FAILED, s->loggedIn ? "Logged in as guest" : "Login failed");
+      status(s, s->loggedIn ? STATUS_LOGGED_IN_GUEST : STATUS_LOGIN_FAILED);
    return s->loggedIn;
 }
 
