@@ -2,8 +2,8 @@
  * A small working stand-in for the native JniorDll.dll, the Windows library that jnior_dll_calls
  * imports and that can't be had here. `dotnet build` compiles it with gcc into each output folder
  * as libJniorDll.dll.so, the name under which .NET on Linux loads DllImport("JniorDll.dll").
- * It holds only the functions that the project's code calls, with the signatures and Pack=1
- * layouts that jnior_dll_calls declares.
+ * It holds only the functions that the project's code and tests call, with the signatures and
+ * Pack=1 layouts that jnior_dll_calls declares.
  *
  * A session speaks plain text lines over TCP to the device (stubs/Device is its stand-in): one
  * request line, one answer line ("OK ..." or a refusal), one request at a time per session. A
