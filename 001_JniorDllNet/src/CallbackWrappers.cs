@@ -26,10 +26,9 @@ namespace JniorDll.Net
       {
          if(m_statusCallback != null)
          {
-            jnior_dll_calls.STATUS_CALLBACK_ARGS args = new jnior_dll_calls.STATUS_CALLBACK_ARGS();
             // The native args are copied out during the call, so the handler receives managed
             // strings and values that stay valid after the native buffer goes away.
-            args = (jnior_dll_calls.STATUS_CALLBACK_ARGS)Marshal.PtrToStructure(ptr, typeof(jnior_dll_calls.STATUS_CALLBACK_ARGS));
+            jnior_dll_calls.STATUS_CALLBACK_ARGS args = (jnior_dll_calls.STATUS_CALLBACK_ARGS)Marshal.PtrToStructure(ptr, typeof(jnior_dll_calls.STATUS_CALLBACK_ARGS));
             StatusArgs sa = new StatusArgs(args.handle, args.status, args.message);
             m_statusCallback(m_jnior, sa);
          }
@@ -91,8 +90,7 @@ namespace JniorDll.Net
       {
          if(m_callback != null)
          {
-            jnior_dll_calls.REGISTRY_CALLBACK_ARGS r_args = new jnior_dll_calls.REGISTRY_CALLBACK_ARGS();
-            r_args = (jnior_dll_calls.REGISTRY_CALLBACK_ARGS)Marshal.PtrToStructure(ptr, typeof(jnior_dll_calls.REGISTRY_CALLBACK_ARGS));
+            jnior_dll_calls.REGISTRY_CALLBACK_ARGS r_args = (jnior_dll_calls.REGISTRY_CALLBACK_ARGS)Marshal.PtrToStructure(ptr, typeof(jnior_dll_calls.REGISTRY_CALLBACK_ARGS));
             
             RegistryKey [] keys = new RegistryKey[r_args.count];
             for(int index = 0; index < keys.Length; index++)
@@ -130,8 +128,7 @@ namespace JniorDll.Net
       {
          if(m_callback != null)
          {
-            jnior_dll_calls.REGISTRY_LISTING_CALLBACK_ARGS l_args = new jnior_dll_calls.REGISTRY_LISTING_CALLBACK_ARGS();
-            l_args = (jnior_dll_calls.REGISTRY_LISTING_CALLBACK_ARGS)Marshal.PtrToStructure(ptr, typeof(jnior_dll_calls.REGISTRY_LISTING_CALLBACK_ARGS));
+            jnior_dll_calls.REGISTRY_LISTING_CALLBACK_ARGS l_args = (jnior_dll_calls.REGISTRY_LISTING_CALLBACK_ARGS)Marshal.PtrToStructure(ptr, typeof(jnior_dll_calls.REGISTRY_LISTING_CALLBACK_ARGS));
             
             string path = Marshal.PtrToStringAnsi(l_args.path);
             // A count of zero gives an empty name array and the pointer table is never read.
@@ -166,8 +163,7 @@ namespace JniorDll.Net
       {
          if(m_communicationCallback != null)
          {
-            jnior_dll_calls.COMMUNICATION_CALLBACK_ARGS args = new jnior_dll_calls.COMMUNICATION_CALLBACK_ARGS();
-            args = (jnior_dll_calls.COMMUNICATION_CALLBACK_ARGS)Marshal.PtrToStructure(ptr, typeof(jnior_dll_calls.COMMUNICATION_CALLBACK_ARGS));
+            jnior_dll_calls.COMMUNICATION_CALLBACK_ARGS args = (jnior_dll_calls.COMMUNICATION_CALLBACK_ARGS)Marshal.PtrToStructure(ptr, typeof(jnior_dll_calls.COMMUNICATION_CALLBACK_ARGS));
             
             // The count comes from the native structure and is trusted as the number of bytes at
             // bytePtr; a negative count throws here.

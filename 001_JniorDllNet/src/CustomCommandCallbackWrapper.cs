@@ -80,8 +80,7 @@ namespace JniorDll.Net
 			// With no managed handler, the native pointer is never read.
 			if (m_customCommandCallback != null)
 			{
-                jnior_dll_calls.CUSTOM_COMMAND_CALLBACK_ARGS structure = new jnior_dll_calls.CUSTOM_COMMAND_CALLBACK_ARGS();
-                structure = (jnior_dll_calls.CUSTOM_COMMAND_CALLBACK_ARGS)Marshal.PtrToStructure(
+                jnior_dll_calls.CUSTOM_COMMAND_CALLBACK_ARGS structure = (jnior_dll_calls.CUSTOM_COMMAND_CALLBACK_ARGS)Marshal.PtrToStructure(
                     ptr,
                     typeof(jnior_dll_calls.CUSTOM_COMMAND_CALLBACK_ARGS)
                 );

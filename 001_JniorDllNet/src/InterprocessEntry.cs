@@ -12,7 +12,7 @@ namespace JniorDll.Net
       {
          int index = 0;
          // The first byte is the command name length; an empty buffer yields an empty name.
-         int len = bytes.Length > 0 ? (int)bytes[index++] : 0;
+         int len = bytes.Length > 0 ? bytes[index++] : 0;
          // The length is clamped to the bytes that remain, so a truncated buffer cannot read past
          // the end.
          len = Math.Min(len, bytes.Length - index);
@@ -23,7 +23,7 @@ namespace JniorDll.Net
 
          if(index < bytes.Length)
          {
-            len = (int)bytes[index++];
+            len = bytes[index++];
 
             _args = new InterprocessArgument[len];
 

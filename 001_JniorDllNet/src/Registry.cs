@@ -126,7 +126,7 @@ namespace JniorDll.Net
                 if (keys[i].DllSafePointer.Equals(System.IntPtr.Zero))
                     continue;
                 
-                keys[i].ID = (int)jnior_dll_calls.GetRegistryKeyId(m_jnior.GetHandle(), keyPtrs[i]);
+                keys[i].ID = jnior_dll_calls.GetRegistryKeyId(m_jnior.GetHandle(), keyPtrs[i]);
                 // The native call writes the value into this buffer, which starts with a capacity
                 // of 255 characters.
                 System.Text.StringBuilder stringBuilder = new System.Text.StringBuilder(255);
