@@ -44,7 +44,7 @@ namespace IOControl.CSharp
 			Console.WriteLine("Open All Outputs");
 			// The first argument is the mask of channels to change, the second their new states;
 			// 0xFF with 0 turns all eight outputs off, and a return of 0 means success.
-			bRet = (m_jnior.BlockSetRelays(0xFF, 0) == 0); 
+			bRet = (m_jnior.BlockSetRelays(0xFF, 0) == jnior_dll_calls.STATUS_OK); 
 
 			if (bRet == false)
 			{
@@ -59,7 +59,7 @@ namespace IOControl.CSharp
 			Console.WriteLine("Set Output 5");
 			// SetOutput takes a 0-based channel, so output 5 is passed as index 4; CloseOutput,
 			// OpenOutput and ToggleOutput below take 1-based numbers.
-			bRet = (m_jnior.SetOutput(5 - 1, 1) == 0); 
+			bRet = (m_jnior.SetOutput(5 - 1, 1) == jnior_dll_calls.STATUS_OK); 
 			if (bRet == false)
 			{
 				Console.WriteLine("Could not set output 5");
@@ -69,7 +69,7 @@ namespace IOControl.CSharp
 			System.Threading.Thread.Sleep(5000);
 
 			Console.WriteLine("Close Output 1");
-			bRet = (m_jnior.CloseOutput(1) == 0);  /*Close output 1 using the 1 based convention*/
+			bRet = (m_jnior.CloseOutput(1) == jnior_dll_calls.STATUS_OK);  /*Close output 1 using the 1 based convention*/
 			if (bRet == false)
 			{
 				Console.WriteLine("Could not close output 1");
